@@ -419,4 +419,74 @@ namespace WooSync.Classes
         public String index { get; set; }
         public String engine { get; set; }
     }
+
+    /// <summary>
+    /// The store's database section: its tables under database_tables, WooCommerce's own under
+    /// woocommerce and every other table under other.
+    /// </summary>
+    public class Database
+    {
+        public DatabaseTables database_tables { get; set; }
+    }
+
+    public class DatabaseTables
+    {
+        public Woocommerce woocommerce { get; set; }
+        public Other other { get; set; }
+    }
+
+    public class Other
+    {
+        public Wpi5ActionschedulerActions wpi5_actionscheduler_actions { get; set; }
+        public Wpi5ActionschedulerClaims wpi5_actionscheduler_claims { get; set; }
+        public Wpi5ActionschedulerGroups wpi5_actionscheduler_groups { get; set; }
+        public Wpi5ActionschedulerLogs wpi5_actionscheduler_logs { get; set; }
+        public Wpi5Commentmeta wpi5_commentmeta { get; set; }
+        public Wpi5Comments wpi5_comments { get; set; }
+        public Wpi5Links wpi5_links { get; set; }
+        public Wpi5MobileassistantAccounts wpi5_mobileassistant_accounts { get; set; }
+        public Wpi5MobileassistantDevices wpi5_mobileassistant_devices { get; set; }
+        public Wpi5MobileassistantFailedLogin wpi5_mobileassistant_failed_login { get; set; }
+        public Wpi5MobileassistantPushSettings wpi5_mobileassistant_push_settings { get; set; }
+        public Wpi5MobileassistantSessionKeys wpi5_mobileassistant_session_keys { get; set; }
+        public Wpi5MobileassistantUsers wpi5_mobileassistant_users { get; set; }
+        public Wpi5Options wpi5_options { get; set; }
+        public Wpi5Postmeta wpi5_postmeta { get; set; }
+        public Wpi5Posts wpi5_posts { get; set; }
+        public Wpi5SbiInstagramFeedsPosts wpi5_sbi_instagram_feeds_posts { get; set; }
+        public Wpi5SbiInstagramPosts wpi5_sbi_instagram_posts { get; set; }
+        public Wpi5StockLog wpi5_stock_log { get; set; }
+        public Wpi5Termmeta wpi5_termmeta { get; set; }
+        public Wpi5Terms wpi5_terms { get; set; }
+        public Wpi5TermRelationships wpi5_term_relationships { get; set; }
+        public Wpi5TermTaxonomy wpi5_term_taxonomy { get; set; }
+        public Wpi5Usermeta wpi5_usermeta { get; set; }
+        public Wpi5Users wpi5_users { get; set; }
+        public Wpi5WcAdminNotes wpi5_wc_admin_notes { get; set; }
+        public Wpi5WcAdminNoteActions wpi5_wc_admin_note_actions { get; set; }
+        public Wpi5WcCategoryLookup wpi5_wc_category_lookup { get; set; }
+        public Wpi5WcCustomerLookup wpi5_wc_customer_lookup { get; set; }
+        public Wpi5WcDownloadLog wpi5_wc_download_log { get; set; }
+        public Wpi5WcOrderCouponLookup wpi5_wc_order_coupon_lookup { get; set; }
+        public Wpi5WcOrderProductLookup wpi5_wc_order_product_lookup { get; set; }
+        public Wpi5WcOrderStats wpi5_wc_order_stats { get; set; }
+    }
+
+    public class ActivePlugin { }
+
+    public class InactivePlugin { }
+
+    public class DropinsMuPlugins { }
+
+    public class Theme { }
+
+    public class Settings { }
+
+    public class Security { }
+
+    public class Page { }
+
+    public class PostTypeCount { }
+
+    public class WcFacebookForWoocommerce { }
 }

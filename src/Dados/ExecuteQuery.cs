@@ -11,7 +11,6 @@ using FirebirdSql.Data.FirebirdClient;
 using MySql.Data.MySqlClient;
 using Npgsql;
 using QuameRa.Common.Extensions;
-using QuameRa.Common.Util;
 using QuameRa.Forms.Base.Extensions;
 using Stream = System.IO.Stream;
 using WooSync.Classes;
