@@ -120,11 +120,10 @@ namespace WooSync.Repositorio
                     {
                         if (!relCategorias.ContainsKey(nomeCategoria))
                         {
-                            // The Any check trims the names but the lookup that follows does not.
-                            // A name that only matches after trimming makes FirstOrDefault return
-                            // null, and reading its id then throws.
+                            // Names are compared trimmed and without regard to case, in the
+                            // Any check and in the lookup alike.
                             if (categorias.Any(x => x.name?.Trim().ToLower() == nomeCategoria.Trim().ToLower()))
-                                relCategorias.Add(nomeCategoria, categorias.Where(x => x.name.ToLower() == nomeCategoria.ToLower()).FirstOrDefault().id);
+                                relCategorias.Add(nomeCategoria, categorias.Where(x => x.name?.Trim().ToLower() == nomeCategoria.Trim().ToLower()).FirstOrDefault().id);
                             else
                             {
                                 var cat = new ProductCategory();
@@ -272,11 +271,14 @@ namespace WooSync.Repositorio
                                             // comes from the map built at the start, which holds
                                             // every non-blank name used by the rows.
                                             if (!p.categories.Any(x => x.name.ToLower() == cat.ToLower()))
+                                            {
                                                 p.categories.Add(new ProductCategoryLine
                                                 {
                                                     id = relCategorias[cat],
                                                     name = cat
                                                 });
+                                                atualizar = true;
+                                            }
                                         }
                                     }
                                 }
@@ -405,11 +407,9 @@ namespace WooSync.Repositorio
                                                 }
                                                 else
                                                 {
+                                                    AddLog(v.sku + " [v] -> Alterado Estoque de " + v.stock_quantity + " para " + d.Saldo);
                                                     v.manage_stock = true;
                                                     v.stock_quantity = (int)d.Saldo;
-                                                    // Logged after the assignment, so the "from" and
-                                                    // "to" values printed are both the new balance.
-                                                    AddLog(v.sku + " [v] -> Alterado Estoque de " + v.stock_quantity + " para " + d.Saldo);
                                                     processar = true;
                                                 }
                                             }
@@ -516,11 +516,12 @@ namespace WooSync.Repositorio
 
                                     foreach(var id in item.Categorias)
                                     {
-                                        p.categories.Add(new ProductCategoryLine
-                                        {
-                                            id = relCategorias[id],
-                                            name = id
-                                        });
+                                        if (!string.IsNullOrWhiteSpace(id))
+                                            p.categories.Add(new ProductCategoryLine
+                                            {
+                                                id = relCategorias[id],
+                                                name = id
+                                            });
                                     }
                                 }
 
