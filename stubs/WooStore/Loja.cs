@@ -20,7 +20,7 @@ using Newtonsoft.Json.Linq;
 
 namespace WooStore
 {
-    public class Loja
+    public class Loja : IDisposable
     {
         private static readonly HttpClient client = new HttpClient();
         private readonly HttpListener listener = new HttpListener();
@@ -81,7 +81,7 @@ namespace WooStore
             }) { IsBackground = true }.Start();
         }
 
-        public void Stop()
+        public void Dispose()
         {
             listener.Close();
         }
