@@ -55,7 +55,7 @@ namespace WooSync
 
                 foreach (var emp in empresas)
                 {
-                    Executa(emp, () => Console.WriteLine(emp.Nome + ": WooCommerce " + WooRepositorio.TestaConexao(emp).Result.environment?.version));
+                    Executa(emp, () => "WooCommerce " + WooRepositorio.TestaConexao(emp).Result.environment?.version);
                     proximosProdutos[emp] = emp.ProcessarAoAbrir ? DateTime.Now : DateTime.Now.AddMinutes(Math.Max(emp.Interval, 1));
                     proximosPedidos[emp] = DateTime.Now.AddMinutes(emp.IntervalPedidos);
                 }
@@ -72,7 +72,7 @@ namespace WooSync
 
                         if (emp.SalvarPedidos && DateTime.Now >= proximosPedidos[emp])
                         {
-                            Executa(emp, () => Console.WriteLine(emp.Nome + ": " + WooRepositorio.RecebePedidos(emp).Result.Mensagem));
+                            Executa(emp, () => WooRepositorio.RecebePedidos(emp).Result.Mensagem);
                             proximosPedidos[emp] = DateTime.Now.AddMinutes(emp.IntervalPedidos);
                         }
                     }
@@ -119,25 +119,31 @@ namespace WooSync
         /// </summary>
         static readonly int[] jaAplicado = { 336068862, 336068740, 336068859, 335544665 };
 
-        static void ProcessaProdutos(Empresa emp)
+        static string ProcessaProdutos(Empresa emp)
         {
             var cancel = false;
             WooRepositorio.AtualizaProdutos(emp, ExecuteQuery.Execute(emp), ref cancel);
             if (!string.IsNullOrWhiteSpace(emp.QueryImagens)) WooRepositorio.ProcessarImagens(emp);
+            return null;
         }
 
-        static void Executa(Empresa emp, Action passo)
+        /// <summary>
+        /// Runs one pass, then prints its log and the message it returns, or its errors.
+        /// </summary>
+        static void Executa(Empresa emp, Func<string> passo)
         {
             try
             {
-                passo();
+                var mensagem = passo();
+                ImprimeLog();
+                if (mensagem != null) Console.WriteLine(emp.Nome + ": " + mensagem);
             }
             catch (Exception ex)
             {
+                ImprimeLog();
                 foreach (var e in ex is AggregateException a ? a.Flatten().InnerExceptions : (IEnumerable<Exception>)new[] { ex })
                     Console.WriteLine(emp.Nome + ": Erro, " + e.Message);
             }
-            ImprimeLog();
         }
 
         static void ImprimeLog()
