@@ -39,7 +39,7 @@ namespace WooSync.Tests
             var arquivo = Path.Combine(Path.GetTempPath(), "woosync-imagem-teste.png");
             File.WriteAllBytes(arquivo, Png(Color.Cyan));
             var hex = BitConverter.ToString(Png(Color.Lime)).Replace("-", "");
-            using (var con = new NpgsqlConnection("Server=127.0.0.1;Database=woosync;User Id=woosync;Password=woosync"))
+            using (var con = (NpgsqlConnection)ExecuteQuery.GetConnection(emp))
             {
                 con.Open();
                 foreach (var linha in new object[][]
