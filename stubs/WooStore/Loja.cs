@@ -104,9 +104,14 @@ namespace WooStore
                     tipo = "text/plain";
                     resposta = Encoding.UTF8.GetBytes(Upload(ctx.Request));
                 }
-                else if (caminho.StartsWith("/uploads/") && arquivos.TryGetValue(caminho.Substring(9), out resposta))
+                else if (caminho.StartsWith("/uploads/"))
                 {
                     tipo = "image/png";
+                    if (!arquivos.TryGetValue(caminho.Substring(9), out resposta))
+                    {
+                        status = 404;
+                        resposta = new byte[0];
+                    }
                 }
                 else
                 {
