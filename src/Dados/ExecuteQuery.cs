@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Data.Odbc;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -75,15 +76,16 @@ namespace WooSync.Dados
                                         }
 
                                         // A null or blank price becomes zero. Otherwise a
-                                        // culture-aware decimal parse is tried first, and
-                                        // Funcoes.ToDecimal is the fallback for text it cannot
-                                        // parse.
+                                        // parse in the machine's culture, without group
+                                        // separators, is tried first, and Funcoes.ToDecimal is
+                                        // the fallback for text it cannot parse, so "12.50" on a
+                                        // culture grouping with '.' is not read as 1250.
                                         if (colunas.Any(x => x["ColumnName"].ToString() == "valor"))
                                         {
                                             var valor = reader["valor"]?.ToString();
                                             if (!String.IsNullOrWhiteSpace(valor))
                                             {
-                                                if (decimal.TryParse(valor, out decimal d))
+                                                if (decimal.TryParse(valor, NumberStyles.Float, CultureInfo.CurrentCulture, out decimal d))
                                                 {
                                                     q.Valor = d;
                                                 }
@@ -105,7 +107,7 @@ namespace WooSync.Dados
                                             var valorPromocional = reader["valor_promocao"]?.ToString();
                                             if (!String.IsNullOrWhiteSpace(valorPromocional))
                                             {
-                                                if (decimal.TryParse(valorPromocional, out decimal d))
+                                                if (decimal.TryParse(valorPromocional, NumberStyles.Float, CultureInfo.CurrentCulture, out decimal d))
                                                 {
                                                     q.ValorPromocao = d;
                                                 }
@@ -128,7 +130,7 @@ namespace WooSync.Dados
                                             var saldo = reader["saldo"]?.ToString();
                                             if (!String.IsNullOrWhiteSpace(saldo))
                                             {
-                                                if (decimal.TryParse(saldo, out decimal d))
+                                                if (decimal.TryParse(saldo, NumberStyles.Float, CultureInfo.CurrentCulture, out decimal d))
                                                 {
                                                     q.Saldo = d;
                                                 }
@@ -229,7 +231,8 @@ namespace WooSync.Dados
                                                     // Going through an Image and back to bytes decodes
                                                     // the data, so the bytes are not a raw copy of the
                                                     // column.
-                                                    q.Image_Blob = b64.Base64ToImage().ToBytes();
+                                                    using (var imagem = b64.Base64ToImage())
+                                                        q.Image_Blob = imagem.ToBytes();
                                                 }
                                             }
                                         }
@@ -241,7 +244,8 @@ namespace WooSync.Dados
                                             {
                                                 if (img.IsBase64String())
                                                 {
-                                                    q.Image_Blob = img.Base64ToImage().ToBytes();
+                                                    using (var imagem = img.Base64ToImage())
+                                                        q.Image_Blob = imagem.ToBytes();
                                                 }
                                             }
                                         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using FirebirdSql.Data.FirebirdClient;
 using WooSync.Classes;
@@ -47,6 +48,21 @@ namespace WooSync.Tests
             Assert.Equal(new[] { 5m, 0m, 0m, 0m }, linhas.Select(l => l.ValorPromocao));
             Assert.Equal(new[] { 0m, 2m, 0m, 1.5m }, linhas.Select(l => l.Saldo));
             Assert.Equal(new[] { "x", "y", "" }, linhas[0].Categorias);
+        }
+
+        [Fact]
+        public void TextoComPontoDecimalNaoViraMilharNaCulturaPtBr()
+        {
+            var emp = Apoio.Empresa();
+            emp.Query = "select 'B1' as ref, '12.50' as valor, '9.90' as valor_promocao, '3.5' as saldo";
+            var cultura = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("pt-BR");
+            try
+            {
+                var linha = ExecuteQuery.Execute(emp).Single();
+                Assert.Equal(new[] { 12.50m, 9.90m, 3.5m }, new[] { linha.Valor, linha.ValorPromocao, linha.Saldo });
+            }
+            finally { CultureInfo.CurrentCulture = cultura; }
         }
 
         [Fact]
