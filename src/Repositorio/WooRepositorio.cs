@@ -759,7 +759,8 @@ namespace WooSync.Repositorio
                                                                        : img_hex.HexString2B64String();
                                                         if (img_base64.IsBase64String())
                                                         {
-                                                            obj.Image_Blob = img_base64.Base64ToImage().ToBytes();
+                                                            using (var imagem = img_base64.Base64ToImage())
+                                                                obj.Image_Blob = imagem.ToBytes();
                                                         }
                                                     }
                                                 }
@@ -771,7 +772,8 @@ namespace WooSync.Repositorio
                                                     {
                                                         if (img_base64.IsBase64String())
                                                         {
-                                                            obj.Image_Blob = img_base64.Base64ToImage().ToBytes();
+                                                            using (var imagem = img_base64.Base64ToImage())
+                                                                obj.Image_Blob = imagem.ToBytes();
                                                         }
                                                     }
                                                 }
@@ -797,18 +799,20 @@ namespace WooSync.Repositorio
                                                         var p = lista.Where(x => x.sku == obj.Ref).FirstOrDefault();
 
                                                         // Only products without any images receive one, so
-                                                        // existing shop images are never replaced. This
-                                                        // relies on images being non-null whenever the list
-                                                        // is not empty, because Add is called on it below.
+                                                        // existing shop images are never replaced. A product
+                                                        // that came back without an images list gets one.
                                                         if (p.images == null || p.images.Count == 0)
                                                         {
+                                                            if (p.images == null) p.images = new List<ProductImage>();
                                                             if (obj.BlobLen > 0)
                                                             {
                                                                 var img = ByteExtensions.ToImage(obj.Image_Blob);
 
                                                                 if (emp.RedimensionarImagens)
                                                                 {
+                                                                    var original = img;
                                                                     img = img.Resize(emp.ImagemWidth, emp.ImagemHeight, PixelFormat.Format24bppRgb);
+                                                                    original.Dispose();
                                                                 }
 
                                                                 Guid g = Guid.NewGuid();
@@ -819,8 +823,10 @@ namespace WooSync.Repositorio
                                                                 var filename = Path.Combine(Program.dirTempImage.FullName, refImg + "_" + g.ToString() + ".png");
                                                                 if (!Program.dirTempImage.Exists) Program.dirTempImage.Create();
                                                                 img.Save(filename);
+                                                                img.Dispose();
 
                                                                 var url = Funcoes.UploadImage(filename).Result;
+                                                                File.Delete(filename);
 
                                                                 p.images.Add(new ProductImage { name = obj.Ref, src = url });
                                                                 // The same product can be queued more than once if
