@@ -139,7 +139,7 @@ namespace WooSync.Tests
         [Fact]
         public void CategoriasSaoCriadasEAssociadas()
         {
-            var categorias = new JArray(new JObject { ["id"] = 1, ["name"] = " Bonés " });
+            var categorias = new JArray(new JObject { ["id"] = 2, ["name"] = null }, new JObject { ["id"] = 1, ["name"] = " Bonés " });
             var linhas = Linhas("P001");
             linhas[0].Categoria = "Bonés,Novidades,";
             var emp = Apoio.Empresa();
