@@ -220,8 +220,8 @@ namespace WooSync.Dados
                                                 // Hex text may carry a leading "0x", as some engines
                                                 // print binary literals that way. It is stripped
                                                 // before conversion.
-                                                var img2 = img.StartsWith("0x") ? img.Substring(2) : img;
-                                                var b64 = img2.HexString2B64String();
+                                                var hex = img.StartsWith("0x") ? img.Substring(2) : img;
+                                                var b64 = hex.HexString2B64String();
 
                                                 // Text that does not convert to valid base64 is
                                                 // skipped silently, and any earlier image source is

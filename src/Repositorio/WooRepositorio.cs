@@ -317,7 +317,7 @@ namespace WooSync.Repositorio
                             {
                                 var variacoes = new List<Variation>();
 
-                                List<Variation> variae = null;
+                                List<Variation> variacoesAux = null;
                                 var paginaVariacao = 1;
                                 // Writes to the page size shared with the outer listing, from
                                 // inside the parallel body.
@@ -332,11 +332,11 @@ namespace WooSync.Repositorio
                                     };
 
                                     if (logVerboso) AddLog("Recebendo Página " + paginaVariacao.ToString() + " de variações");
-                                    variae = wc.Product.Variations.GetAll(p.id, param).Result;
-                                    variacoes.AddRange(variae);
+                                    variacoesAux = wc.Product.Variations.GetAll(p.id, param).Result;
+                                    variacoes.AddRange(variacoesAux);
                                     paginaVariacao++;
                                 }
-                                while (variae.Count >= registrosPorPagina);
+                                while (variacoesAux.Count >= registrosPorPagina);
 
 
                                 if (variacoes != null && variacoes.Count > 0)
@@ -437,8 +437,8 @@ namespace WooSync.Repositorio
                                         if (batchVariation.update.Count >= 50)
                                         {
                                             Processados = Processados + batchVariation.update.Count;
-                                            var upvre = wc.Product.Variations.UpdateRange(p.id.Value, batchVariation).Result;
-                                            if (logVerboso) AddLog(upvre.update.Count + " Variações atualizadas");
+                                            var upVariacoes = wc.Product.Variations.UpdateRange(p.id.Value, batchVariation).Result;
+                                            if (logVerboso) AddLog(upVariacoes.update.Count + " Variações atualizadas");
                                             batchVariation.update.Clear();
                                         }
                                     }
@@ -446,8 +446,8 @@ namespace WooSync.Repositorio
                                     if (batchVariation.update.Count > 0)
                                     {
                                         Processados = Processados + batchVariation.update.Count;
-                                        var upvre = wc.Product.Variations.UpdateRange(p.id.Value, batchVariation).Result;
-                                        if (logVerboso) AddLog(upvre.update.Count + " Variações atualizadas");
+                                        var upVariacoes = wc.Product.Variations.UpdateRange(p.id.Value, batchVariation).Result;
+                                        if (logVerboso) AddLog(upVariacoes.update.Count + " Variações atualizadas");
                                     }
                                 }
                             }
@@ -716,13 +716,13 @@ namespace WooSync.Repositorio
                         if (!string.IsNullOrWhiteSpace(emp.QueryImagens))
                         {
                             //Busca imagens
-                            using (var cmdCat = ExecuteQuery.GetCommand(emp, emp.QueryImagens))
+                            using (var cmdImagens = ExecuteQuery.GetCommand(emp, emp.QueryImagens))
                             {
-                                if (cmdCat != null)
+                                if (cmdImagens != null)
                                 {
-                                    cmdCat.Connection = conn;
+                                    cmdImagens.Connection = conn;
 
-                                    using (var data = cmdCat.ExecuteReader())
+                                    using (var data = cmdImagens.ExecuteReader())
                                     {
                                         var fields = data.GetSchemaTable().Select();
 
