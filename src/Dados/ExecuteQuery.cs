@@ -13,7 +13,6 @@ using MySql.Data.MySqlClient;
 using Npgsql;
 using QuameRa.Common.Extensions;
 using QuameRa.Forms.Base.Extensions;
-using Stream = System.IO.Stream;
 using WooSync.Classes;
 
 namespace WooSync.Dados
@@ -122,11 +121,9 @@ namespace WooSync.Dados
                                             }
                                         }
 
-                                        // The first assignment is always overwritten by the
-                                        // TryParse / ToDecimal / zero branches below.
+                                        // Same parsing rules as 'valor'.
                                         if (colunas.Any(x => x["ColumnName"].ToString() == "saldo"))
                                         {
-                                            q.Saldo = Funcoes.ToDecimal(reader["saldo"].ToString());
                                             var saldo = reader["saldo"]?.ToString();
                                             if (!String.IsNullOrWhiteSpace(saldo))
                                             {

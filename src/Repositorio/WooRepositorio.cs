@@ -48,7 +48,6 @@ namespace WooSync.Repositorio
         public static async Task<WooSystemStatus> TestaConexao(Empresa emp)
         {
             var api = new RestAPI(emp.Url, emp.Login, emp.Senha, emp.AutenticacaoHeader);
-            var wc = new WCObject(api);
             var json = await api.GetRestful("system_status");
             var status = JsonConvert.DeserializeObject<WooSystemStatus>(json);
             return status;
@@ -166,14 +165,10 @@ namespace WooSync.Repositorio
             //Atualiza Produtos
             if (!cancel)
             {
-                var batch = new ProductBatch();
-                batch.update = new List<Product>();
-
                 Total = lista.Count;
 
                 // Products are handled in parallel. Each product is updated on the shop with its
-                // own request, and its variations are fetched and sent in their own batches. The
-                // ProductBatch created above is never filled on this path.
+                // own request, and its variations are fetched and sent in their own batches.
                 Parallel.ForEach(lista, new ParallelOptions { CancellationToken = sourceToken.Token }, p =>
                 {
                     if (Program.Limite <= 0 || !(Processados > Program.Limite))
